@@ -1,0 +1,6 @@
+using PlayFab.Json;
+
+public class BoxCustomData
+{
+    [JsonProperty(PropertyName = "duration_seconds")] public int DurationSeconds;
+}

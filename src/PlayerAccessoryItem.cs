@@ -1,0 +1,9 @@
+using PlayFab.ClientModels;
+
+public class PlayerAccessoryItem: PlayerInventoryItem
+{
+    public PlayerAccessoryItem(ItemInstance itemInstance)
+    {
+        ItemInstance = itemInstance;
+    }
+}

@@ -1,0 +1,9 @@
+using PlayFab.ClientModels;
+
+public class PlayerAnimationItem: PlayerInventoryItem
+{
+    public PlayerAnimationItem(ItemInstance itemInstance)
+    {
+        ItemInstance = itemInstance;
+    }
+}

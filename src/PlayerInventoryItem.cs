@@ -1,0 +1,6 @@
+using PlayFab.ClientModels;
+
+public class PlayerInventoryItem
+{
+    public ItemInstance ItemInstance;
+}

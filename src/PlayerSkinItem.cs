@@ -1,0 +1,9 @@
+using PlayFab.ClientModels;
+
+public class PlayerSkinItem: PlayerInventoryItem
+{
+    public PlayerSkinItem(ItemInstance itemInstance)
+    {
+        ItemInstance = itemInstance;
+    }
+}

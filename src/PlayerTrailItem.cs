@@ -1,0 +1,9 @@
+using PlayFab.ClientModels;
+
+public class PlayerTrailItem: PlayerInventoryItem
+{
+    public PlayerTrailItem(ItemInstance itemInstance)
+    {
+        ItemInstance = itemInstance;
+    }
+}
