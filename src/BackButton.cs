@@ -31,6 +31,14 @@ public class BackButton : MonoBehaviour
         Button.onClick.AddListener(OnClick);
     }
 
+    private void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape))
+        {
+            OnAndroidBackPressed();
+        }
+    }
+
     private void OnClick()
     {
         var instance = MainSceneUIController.Instance;

@@ -1,7 +1,6 @@
 /*
  * Asset listing one floor's sector templates, plus a flag for randomizing the floor's angle.
  */
-using DefaultNamespace;
 using UnityEngine;
 
 [CreateAssetMenu(fileName = "New floor template", menuName = "HJOnline/Floor")]

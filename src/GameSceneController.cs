@@ -302,7 +302,7 @@ public class GameSceneController : SceneController, INoticeListener<SimulatorEve
         ProgressScreen.GameProgressBar.UpdateProgress(player.BallId, CalculatePlayerProgress(player.BallData.Y, _gameData.SimulatorData));
     }
 
-    public Quaternion CalculateBallRotation(float angle, float currentXRotation, float inertiaAngle)
+    public Quaternion CalculateBallRotation(float angle, float currentXRotation = 0, float inertiaAngle = 0)
     {
         var ballDirection = AngleToDirection(angle);
 

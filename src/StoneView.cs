@@ -1,7 +1,6 @@
 /*
  * Stone satellite that can fly into a target transform while shrinking, then hides itself.
  */
-using DefaultNamespace;
 using UnityEngine;
 
 public class StoneView : SectorSattelite

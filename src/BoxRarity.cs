@@ -1,0 +1,6 @@
+public enum BoxRarity
+{
+    Common,
+    Enhanced,
+    Rare
+}

@@ -1,0 +1,7 @@
+public enum BoxState
+{
+    Locked,
+    Unlocking,
+    Ready,
+    Wait
+}

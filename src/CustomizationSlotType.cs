@@ -1,0 +1,8 @@
+public enum CustomizationSlotType
+{
+    Skin,
+    Accessory,
+    JumpAnim,
+    WinAnim,
+    Trail
+}

@@ -1,0 +1,10 @@
+public enum EffectType
+{
+    Rocket,
+    Portal,
+    Glue,
+    Gravity,
+    Ghost,
+    Torpedo,
+    Slow
+}

@@ -1,0 +1,11 @@
+public enum FloorSectorType
+{
+    None,
+    Neutrall,
+    Destroyable,
+    Glue,
+    Portal,
+    Stone,
+    Finish,
+    Bonus
+}

@@ -1,0 +1,8 @@
+public enum GameRoomState
+{
+    None,
+    Created,
+    Full,
+    ReadyToStart,
+    Started
+}

@@ -1,0 +1,6 @@
+public interface ILoadingScreen
+{
+    void OnStartLoad();
+    void UpdateProgress(float progress);
+    void OnFinishLoad();
+}

@@ -1,0 +1,12 @@
+public enum InventoryItemType
+{
+    CommonBox,
+    EnhancedBox,
+    RareBox,
+    Character,
+    Skin,
+    AnimationWin,
+    AnimationMove,
+    Trail,
+    Hat
+}

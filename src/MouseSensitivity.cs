@@ -1,0 +1,6 @@
+public enum MouseSensitivity
+{
+    Slow,
+    Normal,
+    Fast
+}

@@ -1,0 +1,5 @@
+public class PlayerCurrency
+{
+    public CurrencyType CurrencyType;
+    public int Amount;
+}

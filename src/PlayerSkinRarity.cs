@@ -1,0 +1,6 @@
+public enum PlayerSkinRarity
+{
+    Common,
+    Rare,
+    Legendary
+}

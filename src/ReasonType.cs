@@ -1,0 +1,8 @@
+public enum ReasonType
+{
+    LevelReward,
+    BoxReward,
+    UltimateUpgrade,
+    PurchaseCharacter,
+    PurchaseCustomizationItem
+}

@@ -1,0 +1,7 @@
+public enum RewardType
+{
+    Coins,
+    BoxPoints,
+    Box,
+    Item
+}

@@ -1,0 +1,12 @@
+/*
+ * The start: registers with the engine what the scene files MainScreen and Game would hold.
+ */
+using UnityEngine;
+
+public static class GameScenes
+{
+    public static void Register()
+    {
+        Engine.RegisterScene("MainScreen", () => { });
+    }
+}

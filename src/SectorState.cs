@@ -1,0 +1,5 @@
+public enum SectorState
+{
+    Normal,
+    Destroyed
+}

@@ -1,0 +1,5 @@
+public class SettingsData
+{
+    public bool Audio;
+    public MouseSensitivity Sensitivity;
+}

@@ -1,0 +1,12 @@
+public enum SimulatorEvent
+{
+    StartGame,
+    FinishGame,
+    FloorCompleted,
+    OnSectorCollision,
+    SectorsDestroyed,
+    EffectStart,
+    EffectEnd,
+    UltimateReady,
+    BallFinished
+}

@@ -1,0 +1,6 @@
+public enum UltimateType
+{
+    Gravity,
+    Ghost,
+    Torpedo
+}

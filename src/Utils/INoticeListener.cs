@@ -1,0 +1,7 @@
+namespace Utils
+{
+    public interface INoticeListener<T>
+    {
+        void Notify(T type, EventData data);
+    }
+}

@@ -1,0 +1,8 @@
+public enum WinAnimation
+{
+    W_Jumps,
+    W_MockFace,
+    W_YesHand,
+    W_Proud,
+    W_Dub
+}

@@ -1,0 +1,21 @@
+// Stand-in for the Facebook SDK (Facebook.Unity): Init succeeds at once and events print.
+using UnityEngine;
+
+namespace Facebook.Unity
+{
+    public delegate void InitDelegate();
+    public delegate void HideUnityDelegate(bool isUnityShown);
+
+    public static class FB
+    {
+        public static bool IsInitialized { get; private set; }
+
+        public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
+        {
+            IsInitialized = true;
+            onInitComplete?.Invoke();
+        }
+
+        public static void ActivateApp() => Engine.Print("[analytics] facebook app activated");
+    }
+}
