@@ -7,6 +7,6 @@ public static class GameScenes
 {
     public static void Register()
     {
-        Engine.RegisterScene("MainScreen", () => { });
+        Engine.RegisterScene("MainScreen", MainScreenScene.Build);
     }
 }

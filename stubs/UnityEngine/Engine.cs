@@ -67,6 +67,9 @@ namespace UnityEngine
             PlayerPrefs.Reload();
         }
 
+        /// <summary>Host API: an asset object (a prefab): never updated, only cloned; its children are assets too.</summary>
+        public static GameObject Prefab(string name) => new GameObject(name) { isAsset = true };
+
         /// <summary>Host API: loads a scene now, as the first scene of a start.</summary>
         public static void LoadScene(string name)
         {

@@ -1,0 +1,54 @@
+using System.Linq;
+using Xunit;
+
+public class MainMenuTests
+{
+    [Fact]
+    public void M1_LaunchSignsInAndShowsTheNewAccount()
+    {
+        var output = Play.Run("wait 1\nshow\n");
+
+        Assert.Contains("field HeroNameField = " + Play.PlayerManager.PlayerData.PlayerName, output);
+        Assert.Contains("text CoinsViewAmount = 300", output);
+        Assert.Contains("text BoxPointsViewAmount = 0", output);
+        Assert.Contains("text LockedTime0 = 1m 00s", output);
+        Assert.Contains("text LockedTime1 = 5m 00s", output);
+        Assert.DoesNotContain("LoadingText", output.Split("scene MainScreen")[1]);
+    }
+
+    [Fact]
+    public void M1_WithoutNetworkTheNoInternetScreenRetriesAfterTheNetworkIsBack()
+    {
+        var output = Play.Run("net off\nwait 1\nshow\nnet on\ntap RetryButton\nwait 1\nshow\n");
+        var shows = output.Split("scene MainScreen");
+
+        Assert.Contains("button RetryButton", shows[1]);
+        Assert.DoesNotContain("CoinsViewAmount", shows[1]);
+        Assert.DoesNotContain("RetryButton", shows[2]);
+        Assert.Contains("text CoinsViewAmount = 300", shows[2]);
+    }
+
+    [Fact]
+    public void M1_AnOldVersionGetsTheForceUpdateScreenAndItsStoreLink()
+    {
+        var output = Play.Run("wait 1\nshow\ntap GoToStoreButton\n", version: "0.9.9");
+
+        Assert.Contains("button GoToStoreButton", output);
+        Assert.DoesNotContain("CoinsViewAmount", output);
+        Assert.Contains("[url] market://details?id=", output);
+    }
+
+    [Fact]
+    public void M2_RenameKeepsATrimmedNameOf3To15CharactersAndARestartShowsIt()
+    {
+        var data = Play.NewDataFolder();
+        Play.Run("wait 1\n", data);
+        var oldName = Play.PlayerManager.PlayerData.PlayerName;
+
+        var output = Play.More("type HeroNameField ab\nshow HeroNameField\ntype HeroNameField This name is far too long\nshow HeroNameField\ntype HeroNameField   Rocket Rider  \nwait 0.1\n");
+        Assert.Equal(2, output.Split("InputField text=" + oldName + " ").Length - 1);
+        Assert.Contains("[playfab] display name Rocket Rider", output);
+
+        Assert.Contains("field HeroNameField = Rocket Rider", Play.Run("wait 1\nshow\n", data));
+    }
+}
