@@ -1,7 +1,7 @@
 /*
  * Shows the rewards of a race or a box. SetupRewards stores them and marks the screen ready;
- * StartShowRewards fills a view per reward, plays its sound, and Continue hides the screen and
- * runs the action given to StartShowRewards.
+ * StartShowRewards fills a view per reward, plays its sound, and Continue hides the screen, shows
+ * the new currencies and runs the action given to StartShowRewards.
  */
 using System;
 using System.Collections.Generic;
@@ -67,6 +67,7 @@ public class RewardScreen : AbstractScreen
     {
         Hide();
         ReadyToShow = false;
+        SceneController.Instance.OnInventoryUpdated();
         var postAction = _postAction;
         _postAction = null;
         if (postAction != null)

@@ -138,7 +138,7 @@ namespace PlayFab.Json
         {
             if (type == typeof(object)) return value;
             if (value == null) return type.IsValueType ? Activator.CreateInstance(type) : null;
-            if (type.IsInstanceOfType(value) && !(value is IList) && !(value is IDictionary)) return value;
+            if (type.IsInstanceOfType(value) && (type == value.GetType() || !(value is IList) && !(value is IDictionary))) return value;
             var nullable = Nullable.GetUnderlyingType(type);
             if (nullable != null) return ConvertTo(value, nullable);
             if (type == typeof(string)) return Convert.ToString(value, CultureInfo.InvariantCulture);
