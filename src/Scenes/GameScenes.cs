@@ -8,5 +8,6 @@ public static class GameScenes
     public static void Register()
     {
         Engine.RegisterScene("MainScreen", MainScreenScene.Build);
+        Engine.RegisterScene("Game", GameScene.Build);
     }
 }
