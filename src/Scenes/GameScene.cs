@@ -244,7 +244,7 @@ public static class GameScene
         var bar = Add<GameProgressBar>("ProgressBar", screen.transform);
         bar.Top = Node("ProgressTop", bar.transform).transform;
         bar.Bottom = Node("ProgressBottom", bar.transform).transform;
-        bar.Bottom.localPosition = new Vector3(0, -500, 0);
+        bar.Bottom.localPosition = new Vector3(500, 0, 0);
         bar.Container = Node("ProgressIcons", bar.transform).transform;
         bar.LocalPlayerProgressIconPrefab = ProgressIcon("MyProgressIcon");
         bar.OtherPlayerProgressIconPrefab = ProgressIcon("ProgressIcon");

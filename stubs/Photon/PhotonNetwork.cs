@@ -182,6 +182,17 @@ public static class PhotonNetwork
         }
     }
 
+    /// <summary>Forgets the connection, as a new start of the program would.</summary>
+    internal static void Reset()
+    {
+        Client?.Disconnect();
+        Client = null;
+        _offlineMode = false;
+        connected = false;
+        room = null;
+        player = new PhotonPlayer(-1, "", true);
+    }
+
     public static bool ConnectUsingSettings(string gameVersion)
     {
         Debug.Log("[photon] connecting to " + ServerAddress);

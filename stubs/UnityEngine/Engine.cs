@@ -59,6 +59,7 @@ namespace UnityEngine
             QueuedKeys.Clear();
             _later.Clear();
             LeanTween.Reset();
+            PhotonNetwork.Reset();
             _pendingScene = null;
             _defer = 0;
             ActiveScene = null;
