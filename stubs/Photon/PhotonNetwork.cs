@@ -106,6 +106,8 @@ public class Room
         }
     }
 
+    internal void SetOpenSilently(bool open) => _isOpen = open;
+
     /// <summary>Merges the changes; a null value removes its key.</summary>
     public void SetCustomProperties(Hashtable changes)
     {
@@ -145,8 +147,6 @@ public static class PhotonNetwork
     /// <summary>Host API: the server stand-in's address, "host:port".</summary>
     public static string ServerAddress = "127.0.0.1:5056";
 
-    /// <summary>How the online side connects to the server stand-in (address, game version).</summary>
-    internal static Func<string, string, bool> Connector;
 
     public static bool connected { get; internal set; }
     public static Room room { get; internal set; }
@@ -196,7 +196,7 @@ public static class PhotonNetwork
     public static bool ConnectUsingSettings(string gameVersion)
     {
         Debug.Log("[photon] connecting to " + ServerAddress);
-        if (Connector != null && Connector(ServerAddress, gameVersion)) return true;
+        if (PhotonClient.Connect(ServerAddress, gameVersion)) return true;
         Send("OnFailedToConnectToPhoton", DisconnectCause.ExceptionOnConnect);
         return false;
     }
@@ -205,7 +205,7 @@ public static class PhotonNetwork
     {
         if (Client == null)
         {
-            Send("OnPhotonRandomJoinFailed", new object[] { (short)32760, "No match found" });
+            Send("OnPhotonRandomJoinFailed", (object)new object[] { (short)32760, "No match found" });
             return false;
         }
         Client.JoinRandom(expectedProperties, lobby);
@@ -278,9 +278,12 @@ public static class PhotonNetwork
     }
 }
 
-public static class PhotonHandler
+/// <summary>Takes the online client's messages on the frame loop, as PUN's handler does.</summary>
+public class PhotonHandler : MonoBehaviour
 {
     public static void StopFallbackSendAckThread() { }
+
+    private void Update() => (PhotonNetwork.Client as PhotonClient)?.Service();
 }
 
 public class PhotonView : MonoBehaviour
