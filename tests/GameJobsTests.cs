@@ -98,7 +98,6 @@ public class GameJobsTests
         StartTraining();
         var me = Game.GetMyBall();
         var bot = Data.Balls.First(b => b != me);
-        var output = Play.More("");
 
         Game.Notify(SimulatorEvent.OnSectorCollision, new EventData(new object[] { me.BallId, 0f, FloorSectorType.Bonus, 3, 0 }));
         Game.Notify(SimulatorEvent.OnSectorCollision, new EventData(new object[] { bot.BallId, 0f, FloorSectorType.Bonus, 3, 0 }));

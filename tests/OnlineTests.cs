@@ -131,3 +131,61 @@ public class OnlineTests : System.IDisposable
             Assert.Equal(SectorState.Destroyed, Data.Map[destroyed[0]].Sectors[destroyed[1]].State);
     }
 }
+
+public class OnlineRulesTests : System.IDisposable
+{
+    private readonly PhotonServer _server = new PhotonServer("127.0.0.1", 0);
+
+    public OnlineRulesTests() => PhotonNetwork.ServerAddress = "127.0.0.1:" + _server.Port;
+
+    public void Dispose() => _server.Stop();
+
+    [Fact]
+    public void RandomJoinOnlyFindsOpenRoomsOfTheSameLobbyAndLeague()
+    {
+        using var league = new WireClient(_server.Port, "OtherLeague");
+        league.Send(new System.Text.Json.Nodes.JsonObject
+        {
+            ["op"] = "create", ["name"] = "OtherLeague", ["lobby"] = "QuickPlay", ["max"] = 4, ["open"] = true,
+            ["props"] = new System.Text.Json.Nodes.JsonObject { ["RS"] = new System.Text.Json.Nodes.JsonArray("i", 1), ["league"] = new System.Text.Json.Nodes.JsonArray("s", "A") },
+            ["lobbyProps"] = new System.Text.Json.Nodes.JsonArray("league")
+        });
+        using var lobby = new WireClient(_server.Port, "OtherLobby");
+        lobby.JoinOrCreate("Competition", 2, true);
+        using var closed = new WireClient(_server.Port, "Closed");
+        closed.JoinOrCreate("QuickPlay", 3, true);
+        closed.Send(new System.Text.Json.Nodes.JsonObject { ["op"] = "setOpen", ["open"] = false });
+
+        Play.Run("wait 1\ntap QuickPlayButton\nwait 3\n");
+        Assert.True(PhotonNetwork.isMasterClient);
+        Assert.Equal(1, PhotonNetwork.player.ID);
+
+        using var joiner = new WireClient(_server.Port, "Joiner");
+        joiner.JoinOrCreate("QuickPlay", 4, false);
+        Assert.Equal(2, joiner.Actor);
+        Assert.Equal(1, (int)joiner.Received.Last(m => (string)m["op"] == "joined")["master"]);
+    }
+
+    [Fact]
+    public void QuickPlayRewardsChangeTheCurrenciesAndAddTheBox()
+    {
+        Play.Run("wait 1\n");
+        var manager = Play.PlayerManager;
+        var json = PlayFab.Json.PlayFabSimpleJson.DeserializeObject<PlayFab.Json.JsonObject>(
+            "{\"box_points\":2,\"box_points_price\":4,\"box\":{\"ItemId\":\"box_common\",\"ItemInstanceId\":\"NEWBOX\",\"ItemClass\":\"box\"}}");
+        manager.GetCurrency(CurrencyType.BoxPoints).Amount = 3;
+
+        GameManager.Instance.RewardsManager.AddQuickPlayRewards(new QuickPlayRewardsData(json, 5));
+
+        Assert.Equal(305, manager.GetCurrency(CurrencyType.Coins).Amount);
+        Assert.Equal(1, manager.GetCurrency(CurrencyType.BoxPoints).Amount);
+        Assert.Equal(3, manager.PlayerData.BoxItems.Count);
+        Assert.Contains(manager.GetAndClearNewItemsByClass("box"), i => i.ItemInstanceId == "NEWBOX");
+        Assert.True(SceneController.Instance.RewardScreen.ReadyToShow);
+        GameManager.Instance.RewardsManager.ShowRewardsScreenWhenReady(() => { });
+        var output = Play.More("show\n");
+        Assert.Contains("text RewardAmount0 = x5", output);
+        Assert.Contains("text RewardName1 = Box points", output);
+        Assert.Contains("text RewardName2 = Common box", output);
+    }
+}
