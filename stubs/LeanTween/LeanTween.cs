@@ -188,7 +188,13 @@ public static class LeanTween
             t.passed += step;
             var ratio = t.time <= 0 ? 1 : Math.Min(t.passed / t.time, 1f);
             var eased = Ease(t.ease, t.backwards ? 1 - ratio : ratio);
-            t.apply?.Invoke(eased);
+            try { t.apply?.Invoke(eased); }
+            catch (Exception e)
+            {
+                Engine.Report(e);
+                Tweens.Remove(t);
+                continue;
+            }
             if (ratio < 1) continue;
             if (t.pingPongs > 0 && t.backwards)
             {

@@ -94,8 +94,18 @@ public class Player
 
     private long _waitFrames;
 
-    /// <summary>Runs one command; false on quit.</summary>
+    /// <summary>Runs one command; false on quit. What the game throws is printed, as the engine does.</summary>
     public bool Execute(string line)
+    {
+        try { return Command(line); }
+        catch (Exception e)
+        {
+            Engine.Report(e);
+            return true;
+        }
+    }
+
+    private bool Command(string line)
     {
         var hash = line.IndexOf('#');
         if (hash >= 0) line = line.Substring(0, hash);
