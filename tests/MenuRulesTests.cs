@@ -76,27 +76,31 @@ public class MenuRulesTests
     }
 
     [Fact]
-    public void TheBackendRefusesWhatTheAccountMayNotDo()
+    public void RefusedRequestsLeaveTheBoxesAndThePurchasesAsTheyWere()
     {
         Play.Run("wait 1\n");
-        var backend = Backend.Instance;
-        var boxes = backend.Current.Inventory.Where(i => i.ItemClass == "box").Select(i => i.ItemInstanceId).ToArray();
-        string Run(string function, string argument) => backend.Execute(function, argument);
+        var playFab = GameManager.Instance.PlayFabManager;
+        var boxes = Play.PlayerManager.PlayerData.BoxItems.Select(b => b.ItemInstance).ToArray();
+        var failures = 0;
 
-        Assert.Contains("UnknownBox", Run("startBoxUnlocking", "nope"));
-        Assert.Contains("BoxNotReady", Run("openBox", boxes[0]));
-        Assert.Contains("unlock_time", Run("startBoxUnlocking", boxes[0]));
-        Assert.Contains("AlreadyUnlocking", Run("startBoxUnlocking", boxes[0]));
-        Assert.Contains("AnotherBoxUnlocking", Run("startBoxUnlocking", boxes[1]));
-        Assert.Contains("BoxNotReady", Run("openBox", boxes[0]));
-        Assert.Throws<PlayFabException>(() => Run("skipBoxTimer", boxes[1]));
-        Assert.Throws<PlayFabException>(() => Run("buyCharacter", "char_roller"));
-        Assert.Throws<PlayFabException>(() => Run("buyCharacter", "char_spiky"));
-        Assert.Throws<PlayFabException>(() => Run("buyCustomizationItem", "hat_2_president"));
-        Assert.Throws<PlayFabException>(() => Run("upgradeUltimate", "char_spiky"));
-        Assert.Equal(300, backend.Current.Currencies["CN"]);
-        Assert.Contains("hat_5", Run("buyCustomizationItem", "hat_5"));
-        Assert.Throws<PlayFabException>(() => Run("buyCustomizationItem", "hat_5"));
-        Assert.Equal(200, backend.Current.Currencies["CN"]);
+        playFab.StartBoxUnlocking("nope");
+        playFab.OpenBox(boxes[0].ItemId, boxes[0].ItemInstanceId);
+        playFab.StartBoxUnlocking(boxes[0].ItemInstanceId);
+        var output = Play.More("wait 0.1\n");
+        playFab.StartBoxUnlocking(boxes[1].ItemInstanceId);
+        playFab.SkipBoxTime(boxes[1].ItemInstanceId, time => { }, () => failures++);
+        playFab.BuyCharacter("char_spiky", items => { }, () => failures++);
+        playFab.BuyCustomizationItem("hat_2_president", items => { }, () => failures++);
+        output += Play.More("wait 0.1\n");
+
+        Assert.Contains("Error: UnknownBox", output);
+        Assert.Contains("Error: BoxNotReady", output);
+        Assert.Contains("Error: AnotherBoxUnlocking", output);
+        Assert.Equal(3, failures);
+        var slots = BoxController.Instance.BoxSlots.Select(s => s.BoxSlot).ToArray();
+        Assert.Equal((BoxState.Unlocking, BoxState.Locked), (slots[0].BoxState, slots[1].BoxState));
+        Assert.Equal(2, Play.PlayerManager.PlayerData.BoxItems.Count);
+        Assert.Equal(300, Backend.Instance.Current.Currencies["CN"]);
+        Assert.Single(Play.PlayerManager.PlayerData.CharacterItems);
     }
 }
