@@ -28,6 +28,7 @@ namespace PlayFab
         private static Backend _instance;
         private readonly string _folder;
         private readonly JsonObject _title;
+        private readonly List<CatalogItem> _catalog;
         private readonly Dictionary<string, Account> _accounts;
         private readonly long _startUnix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         private readonly System.Random _random = new System.Random();
@@ -47,6 +48,7 @@ namespace PlayFab
         {
             _folder = folder;
             _title = (JsonObject)PlayFabSimpleJson.DeserializeObject(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PlayFab", "title.json")));
+            _catalog = Catalog();
             _accounts = File.Exists(AccountsPath)
                 ? PlayFabSimpleJson.DeserializeObject<Dictionary<string, Account>>(File.ReadAllText(AccountsPath))
                 : new Dictionary<string, Account>();
@@ -85,10 +87,11 @@ namespace PlayFab
             return new LoginResult { PlayFabId = account.PlayFabId, NewlyCreated = created, SessionTicket = account.PlayFabId };
         }
 
+        /// <summary>The catalog as an answer: new objects each time, as the service sends them.</summary>
         public List<CatalogItem> Catalog() => PlayFabSimpleJson.DeserializeObject<List<CatalogItem>>(PlayFabSimpleJson.SerializeObject(_title["catalog"]));
 
         private CatalogItem CatalogItem(string itemId) =>
-            Catalog().FirstOrDefault(i => i.ItemId == itemId) ?? throw new PlayFabException(PlayFabErrorCode.ItemNotFound, "Unknown item " + itemId);
+            _catalog.FirstOrDefault(i => i.ItemId == itemId) ?? throw new PlayFabException(PlayFabErrorCode.ItemNotFound, "Unknown item " + itemId);
 
         public string TitleData(string key)
         {
@@ -260,7 +263,7 @@ namespace PlayFab
                 currencies[c.Key] = amount;
             }
             var classes = ((JsonArray)contents["item_classes"]).Cast<string>().ToList();
-            var candidates = Catalog().Where(i => classes.Contains(i.ItemClass) && account.Inventory.All(o => o.ItemId != i.ItemId)).ToList();
+            var candidates = _catalog.Where(i => classes.Contains(i.ItemClass) && account.Inventory.All(o => o.ItemId != i.ItemId)).ToList();
             var granted = new List<ItemInstance>();
             for (var n = (int)(ulong)contents["items"]; n > 0 && candidates.Count > 0; n--)
             {
@@ -337,7 +340,7 @@ namespace PlayFab
         private object BuyCharacter(Account account, string charId)
         {
             if (account.Inventory.Any(i => i.ItemId == charId)) throw new PlayFabException(PlayFabErrorCode.InvalidParams, "Character owned");
-            var pack = Catalog().FirstOrDefault(i => i.ItemClass == "char_pack" && i.Bundle.BundledItems.Contains(charId) && Price(i) > 0)
+            var pack = _catalog.FirstOrDefault(i => i.ItemClass == "char_pack" && i.Bundle.BundledItems.Contains(charId) && Price(i) > 0)
                        ?? throw new PlayFabException(PlayFabErrorCode.ItemNotFound, "Character not for sale");
             Charge(account, "CN", Price(pack));
             return new Dictionary<string, object> { { "res", Grant(account, pack.ItemId) } };
