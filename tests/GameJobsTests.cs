@@ -1,14 +1,13 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Utils;
 using Xunit;
 
 public class GameJobsTests
 {
-    private static GameSceneController Game => (GameSceneController)SceneController.Instance;
+    private static GameSceneController Game => Play.Game;
 
-    private static GameData Data => (GameData)typeof(GameSceneController).GetField("_gameData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game);
+    private static GameData Data => Play.GameData;
 
     /// <summary>Starts Training and runs until the race has started.</summary>
     private static void StartTraining()

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using PlayFab;
 using UnityEngine;
 using Xunit;
@@ -12,9 +11,9 @@ public class OnlineTests : System.IDisposable
 
     public void Dispose() => _server.Stop();
 
-    private static GameSceneController Game => SceneController.Instance as GameSceneController;
+    private static GameSceneController Game => Play.Game;
 
-    private static GameData Data => (GameData)typeof(GameSceneController).GetField("_gameData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game);
+    private static GameData Data => Play.GameData;
 
     private static int ActiveWaitingIcons => Engine.FindAll<ConnectionScreenWaitingPlayers>().Single().PlayerIconFillers.Count(i => i.activeSelf);
 

@@ -41,4 +41,10 @@ public static class Play
     }
 
     public static PlayerManager PlayerManager => GameManager.Instance.PlayerManager;
+
+    public static GameSceneController Game => SceneController.Instance as GameSceneController;
+
+    /// <summary>The running game's data, which GameSceneController keeps private.</summary>
+    public static GameData GameData => (GameData)typeof(GameSceneController)
+        .GetField("_gameData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Game);
 }
