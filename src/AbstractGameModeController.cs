@@ -133,7 +133,7 @@ public class AbstractGameModeController : MonoBehaviour
     public virtual void OnGameRoomFull(GameData gameData)
     {
         gameData.RoomState = GameRoomState.Full;
-        LeanTween.delayedCall(5, () =>
+        LeanTween.delayedCall(gameObject, 5, () =>
         {
             if (PhotonNetwork.connected && (PhotonNetwork.isMasterClient & gameData.RoomState == GameRoomState.Full))
             {
@@ -159,7 +159,10 @@ public class AbstractGameModeController : MonoBehaviour
 
     public virtual void OnCancel(GameData gameData)
     {
-        gameData.MyBall.BallData.Disconnected = true;
+        if (gameData.MyBall != null)
+        {
+            gameData.MyBall.BallData.Disconnected = true;
+        }
         PhotonController.Disconnect();
         LeanTween.cancel(gameObject);
         GameSceneController.MoveToMainScreen();
@@ -179,7 +182,7 @@ public class AbstractGameModeController : MonoBehaviour
         gameData.RoomState = GameRoomState.ReadyToStart;
         var countdownDelta = (float) (startTime - PhotonNetwork.time);
 
-        LeanTween.delayedCall(countdownDelta, () =>
+        LeanTween.delayedCall(gameObject, countdownDelta, () =>
         {
             _countdownPassed = true;
             if (PhotonNetwork.connected && PhotonNetwork.isMasterClient)

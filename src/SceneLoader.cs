@@ -7,7 +7,8 @@ public class SceneLoader : MonoBehaviour {
     private int _attempts;
 
     public void LoadScene(string sceneName, ILoadingScreen loadingScreen, Action onLoadFinishedAction) {
-        if (sceneName.Equals(_currentScene)) {
+        // GameManager.TryReconnectToInternet clears the instance first: it reloads the scene it is on.
+        if (sceneName.Equals(_currentScene) && GameManager.Instance != null) {
             return;
         }
         _currentScene = sceneName;

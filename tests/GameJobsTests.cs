@@ -63,11 +63,28 @@ public class GameJobsTests
     [Fact]
     public void G4_CancelWhileWaitingReturnsToTheMenu()
     {
-        var output = Play.Run("wait 1\ntap TrainingButton\nwait 3\nshow\ntap CancelButton\nwait 1\nshow\n");
+        var output = Play.Run("wait 1\ntap TrainingButton\nwait 13\nshow\ntap CancelButton\nwait 1\nshow\n");
+        Assert.Contains("[audio] TimerTick", output);
         Assert.Contains("button CancelButton", output);
         Assert.Equal("MainScreen", Engine.ActiveScene);
         Assert.False(PhotonNetwork.inRoom);
         Assert.Contains("button TrainingButton", output.Split("scene MainScreen").Last());
+
+        // The cancelled room's countdown does not fire in the next room, which waits on its own.
+        output = Play.More("tap TrainingButton\nwait 8\n");
+        Assert.DoesNotContain("[exception]", output);
+        Assert.Equal(GameRoomState.Created, Data.RoomState);
+    }
+
+    [Fact]
+    public void G4_CancelBeforeARoomIsJoinedShowsNoWaitingPlayerAndReturnsToTheMenu()
+    {
+        PhotonNetwork.ServerAddress = "127.0.0.1:1";
+        var output = Play.Run("wait 1\ntap QuickPlayButton\nwait 4\nshow\ntap CancelButton\nwait 3\n");
+        Assert.Contains("button CancelButton", output);
+        Assert.DoesNotContain("WaitingPlayer", output);
+        Assert.DoesNotContain("[exception]", output);
+        Assert.Equal("MainScreen", Engine.ActiveScene);
     }
 
     [Fact]

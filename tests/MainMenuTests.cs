@@ -6,8 +6,10 @@ public class MainMenuTests
     [Fact]
     public void M1_LaunchSignsInAndShowsTheNewAccount()
     {
-        var output = Play.Run("wait 1\nshow\n");
+        // Regaining focus refreshes the two boxes and leaves the two empty slots empty.
+        var output = Play.Run("wait 1\nfocus off\nfocus on\nwait 0.1\nshow\n");
 
+        Assert.DoesNotContain("[exception]", output);
         Assert.Contains("field HeroNameField = " + Play.PlayerManager.PlayerData.PlayerName, output);
         Assert.Contains("text CoinsViewAmount = 300", output);
         Assert.Contains("text BoxPointsViewAmount = 0", output);
@@ -24,8 +26,14 @@ public class MainMenuTests
 
         Assert.Contains("button RetryButton", shows[1]);
         Assert.DoesNotContain("CoinsViewAmount", shows[1]);
+        Assert.DoesNotContain("HeroButton", shows[1]);
         Assert.DoesNotContain("RetryButton", shows[2]);
         Assert.Contains("text CoinsViewAmount = 300", shows[2]);
+
+        // After a return from a race, Retry still reloads the menu and signs in again.
+        output = Play.More("tap TrainingButton\nwait 3\ntap CancelButton\nwait 3\nnet off\nwait 1\nnet on\ntap RetryButton\nwait 1\nshow\ntap HeroButton\n");
+        Assert.DoesNotContain("RetryButton", output.Split("scene MainScreen").Last());
+        Assert.DoesNotContain("[exception]", output);
     }
 
     [Fact]
@@ -34,6 +42,7 @@ public class MainMenuTests
         var output = Play.Run("wait 1\nshow\ntap GoToStoreButton\n", version: "0.9.9");
 
         Assert.Contains("button GoToStoreButton", output);
+        Assert.DoesNotContain("TrainingButton", output);
         Assert.DoesNotContain("CoinsViewAmount", output);
         Assert.Contains("[url] market://details?id=", output);
     }

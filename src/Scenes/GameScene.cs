@@ -291,7 +291,7 @@ public static class GameScene
         screen.GameModeNameBottom = TextSetter("GameModeNameBottom", modeName.transform);
 
         var waiting = Add<ConnectionScreenWaitingPlayers>("WaitingPlayers", screen.transform);
-        waiting.PlayerIconFillers = Enumerable.Range(0, 4).Select(i => Label("WaitingPlayer" + i, waiting.transform, "player").gameObject).ToArray();
+        waiting.PlayerIconFillers = Enumerable.Range(0, 4).Select(i => Label("WaitingPlayer" + i, waiting.transform, "player", false).gameObject).ToArray();
         screen.WaitingPlayers = waiting;
 
         var timer = Add<ConnectionScreenTimerCounter>("Timer", screen.transform);

@@ -55,7 +55,7 @@ public static class MainScreenScene
 
         controller.BoxController = BuildBoxes();
 
-        var start = Add<StartScreen>("StartScreen", canvas);
+        var start = Add<StartScreen>("StartScreen", canvas, false);
         controller.StartScreen = start;
         ui.StartScreen = start;
         start.MainSceneUIController = ui;

@@ -20,9 +20,9 @@ public static class SceneKit
         return Node(name, parent, active).AddComponent<T>();
     }
 
-    public static Text Label(string name, Transform parent, string text = "")
+    public static Text Label(string name, Transform parent, string text = "", bool active = true)
     {
-        var label = Add<Text>(name, parent);
+        var label = Add<Text>(name, parent, active);
         label.text = text;
         return label;
     }
