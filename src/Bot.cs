@@ -71,7 +71,7 @@ public class Bot : INoticeListener<SimulatorEvent>
 
             if (deltaAngle < newDeltaAngle)
             {
-                step = temp - currentAngle;
+                step = temp - (_ball.Angle + _targetError);
             }
             _simulator.RotateBall(_ball.Id, step);
         }

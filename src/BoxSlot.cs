@@ -291,6 +291,7 @@ public class BoxSlot : MonoBehaviour
             case BoxState.Ready:
                 PlayTapAnimation();
                 ReadyToOpenRoot.SetActive(false);
+                StopReadyAnimation();
 
                 // The slot waits in Wait after asking BoxController to finish unlocking.
                 BoxController.Instance.FinishUnlocking(Item);

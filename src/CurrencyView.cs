@@ -16,6 +16,11 @@ public class CurrencyView : MonoBehaviour {
     /// </summary>
     private int _shakeAnimation = -1;
 
+    /// <summary>
+    /// The panel's place before a shake; a shake that cuts a running one starts from here.
+    /// </summary>
+    private Vector3 _restPosition;
+
     public void Show() {
         gameObject.SetActive(true);
     }
@@ -25,6 +30,12 @@ public class CurrencyView : MonoBehaviour {
     }
 
     public void PlayNoEnoughCurrencyAnimation() {
+        if (LeanTween.isTweening(gameObject)) {
+            transform.localPosition = _restPosition;
+        }
+        else {
+            _restPosition = transform.localPosition;
+        }
         LeanTween.cancel(_shakeAnimation);
         // Offsets the panel 10 units right and up over 0.1 seconds, ping-ponging twice.
         _shakeAnimation = LeanTween.moveLocal(gameObject, new Vector3(transform.localPosition.x + 10, transform.localPosition.y + 10, transform.localPosition.z), 0.1f).setLoopPingPong(2).id;

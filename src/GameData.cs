@@ -69,8 +69,9 @@ public class GameData
 
     public PlayerController getFirstPlayer()
     {
-        if (FinishTimes.Count > 0)
-            return BallIdToBall[FinishTimes[0].BallId];
+        // The first to finish may have left the room since: RemoveBall keeps the finish times.
+        if (FinishTimes.Count > 0 && BallIdToBall.TryGetValue(FinishTimes[0].BallId, out var firstPlayer))
+            return firstPlayer;
 
         return null;
     }

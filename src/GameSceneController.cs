@@ -298,7 +298,7 @@ public class GameSceneController : SceneController, INoticeListener<SimulatorEve
         }
         player.transform.position = CalculateBallPos(player.BallData.Angle, player.BallData.Y);
         
-        player.transform.rotation = CalculateBallRotation(player.BallData.Angle, player.transform.rotation.x, player.InertiaAngle);
+        player.transform.rotation = CalculateBallRotation(player.BallData.Angle, player.transform.rotation.eulerAngles.x, player.InertiaAngle);
         ProgressScreen.GameProgressBar.UpdateProgress(player.BallId, CalculatePlayerProgress(player.BallData.Y, _gameData.SimulatorData));
     }
 
@@ -347,7 +347,7 @@ public class GameSceneController : SceneController, INoticeListener<SimulatorEve
     
     public static float DirectionToAngle(Vector3 direction)
     {
-        return Vector3. Angle(Vector3.forward, direction);
+        return Quaternion.LookRotation(direction).eulerAngles.y;
     }
 
     public float PointToAngle(Vector3 point)
@@ -776,7 +776,7 @@ public class GameSceneController : SceneController, INoticeListener<SimulatorEve
             y = Mathf.Max(y, minYPos);
             
             ball.transform.position = CalculateBallPos(angle, y, magnitude); 
-            ball.transform.rotation = CalculateBallRotation(angle, ball.transform.rotation.x, ball.InertiaAngle);
+            ball.transform.rotation = CalculateBallRotation(angle, ball.transform.rotation.eulerAngles.x, ball.InertiaAngle);
 
             if (isMyBall)
             {

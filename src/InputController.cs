@@ -155,15 +155,17 @@ public class InputController : MonoBehaviour
 
     void Click()
     {
-        // Two lifts 0.3 s apart fall within the 0.5 s default and fire OnDoubleClick. This lift's
-        // time is then stored in either case.
+        // Two lifts 0.3 s apart fall within the 0.5 s default and fire OnDoubleClick. Otherwise this
+        // lift's time is stored, so a third quick lift starts a new pair.
         if (Time.time - _clicktime < Clickdelay)
         {
             _clicktime = 0;
             
             SceneController.OnDoubleClick();
         }
-
-        _clicktime = Time.time;
+        else
+        {
+            _clicktime = Time.time;
+        }
     }
 }

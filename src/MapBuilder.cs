@@ -33,6 +33,7 @@ public class MapBuilder : MonoBehaviour, INoticeListener<SimulatorEvent>
 	private Dictionary<FloorSectorType, SectorSattelite> _sectorTypeToSattelite;
 
 	private GameData _gameData;
+	private GameObject _finishLine;
 
 	private void Awake()
 	{
@@ -124,8 +125,6 @@ public class MapBuilder : MonoBehaviour, INoticeListener<SimulatorEvent>
 			{
 				return true;
 			}
-
-			return false;
 		}
 
 		return false;
@@ -136,6 +135,7 @@ public class MapBuilder : MonoBehaviour, INoticeListener<SimulatorEvent>
 		var finishLinePos = GetFloorPos(floorIndex, floorHeight);
 		var finishLine = Instantiate(FinishLine, finishLinePos, Quaternion.identity, FloorsContainer);
 		finishLine.name = $"FinishLine";
+		_finishLine = finishLine;
 
 		var sectorPos = GetFloorPos(floorIndex + 5, floorHeight);
 		var finalFloor = Instantiate(FinalFloorPrefab, sectorPos, Quaternion.identity, FloorsContainer);
@@ -319,6 +319,11 @@ public class MapBuilder : MonoBehaviour, INoticeListener<SimulatorEvent>
 			{
 				Destroy(floor.gameObject);
 			}
+		}
+
+		if (_finishLine)
+		{
+			Destroy(_finishLine);
 		}
 	}
 

@@ -64,7 +64,7 @@ public class ParticleAttractor : MonoBehaviour
             for (int i = 0; i < m_iNumActiveParticles; i++)
             {
                 m_rParticlesArray[i].velocity = Vector3.zero;
-                m_rParticlesArray[i].position = Vector3.Lerp(m_rParticlesArray[i].position, m_vParticlesTarget, _distance * i);
+                m_rParticlesArray[i].position = Vector3.Lerp(m_rParticlesArray[i].position, m_vParticlesTarget, _distance);
             }
 
             AffectedParticles.SetParticles(m_rParticlesArray, m_iNumActiveParticles);

@@ -74,7 +74,7 @@ public class PlayFabManager : MonoBehaviour {
 				playerManager.BoxPointsLimit = int.Parse(result.InfoResultPayload.TitleData["box_points_limit"]);
 				GameManager.Instance.OnConfigsLoaded();
 			}
-		}, print, null);
+		}, OnLoginFailure, null);
 	}
 
 	private bool NeedForceUpdate(string minSupportedVersionStr) {
@@ -94,7 +94,7 @@ public class PlayFabManager : MonoBehaviour {
 			_serverTimeOnStart = TimeUtils.ConvertToUnixSeconds(result.Time);
 			_gameTimeOnStart = TimeUtils.RealtimeSinceStartup;
 			LoadCatalogItems();
-		}, print, null);
+		}, OnLoginFailure, null);
 	}
 
 	public int GetServerTimeSeconds() {
@@ -157,7 +157,7 @@ public class PlayFabManager : MonoBehaviour {
 			catalogItems => {
 				GameManager.Instance.PlayerManager.SetupItemsCatalog(catalogItems.Catalog);
 				LoadInventory();
-			}, print);
+			}, OnLoginFailure);
 	}
     
 	public void UpdatePlayfabName() {
@@ -231,6 +231,10 @@ public class PlayFabManager : MonoBehaviour {
 			FunctionParameter = boxInstanceId,
 		};
 		PlayFabClientAPI.ExecuteCloudScript (request, resultData => {
+			if (resultData.Error != null) {
+				onFail();
+				return;
+			}
 			onSuccess((int) (ulong) resultData.FunctionResult);
 		},
 			error => {
@@ -244,6 +248,10 @@ public class PlayFabManager : MonoBehaviour {
 			FunctionParameter = characterId,
 		};
 		PlayFabClientAPI.ExecuteCloudScript (request, resultData => {
+			if (resultData.Error != null) {
+				onFail();
+				return;
+			}
 			var body = (JsonObject)resultData.FunctionResult;
 			var res = (JsonArray)body["res"];
 			var result = new List<ItemInstance>();
@@ -262,6 +270,10 @@ public class PlayFabManager : MonoBehaviour {
 			FunctionParameter = itemId,
 		};
 		PlayFabClientAPI.ExecuteCloudScript (request, resultData => {
+			if (resultData.Error != null) {
+				onFail();
+				return;
+			}
 			var body = (JsonObject)resultData.FunctionResult;
 			var res = (JsonArray)body["res"];
 			var result = new List<ItemInstance>();

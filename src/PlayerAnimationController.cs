@@ -20,12 +20,14 @@ public class PlayerAnimationController : MonoBehaviour
 
     private void ForceSetState(AnimationState state)
     {
-        _currentAnim = state;
         ForceSetState(state.ToString());
+        _currentAnim = state;
     }
 
     private void ForceSetState(string state)
     {
+        // A skin's idle, jump or win animation ends the Rocket state: Idle stands for them, as at the start.
+        _currentAnim = AnimationState.Idle;
         LeanTween.cancel(_winId);
         _winId = -1;
         PlayerController.Body.Animator.SetBool(state, true);

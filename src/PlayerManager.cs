@@ -437,7 +437,7 @@ public class PlayerManager : MonoBehaviour
         var customData = boxItem.ItemInstance.CustomData;
         if (customData != null && customData.ContainsKey("currency_multiplier"))
         {
-            return float.Parse(customData["currency_multiplier"]);
+            return float.Parse(customData["currency_multiplier"], System.Globalization.CultureInfo.InvariantCulture);
         }
 
         return 1f;

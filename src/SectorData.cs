@@ -36,7 +36,7 @@ public class SectorData
 
     public float AngleEnd
     {
-        get { return Angle + 22.5f; }
+        get { return (Angle + 22.5f) % 360; }
     }
 
     public FloorSectorType Type
@@ -66,6 +66,7 @@ public class SectorData
 
     public bool IsInsideSector(float angle)
     {
-        return angle >= Angle && angle < AngleEnd;
+        // A sector that straddles zero ends below its start.
+        return Angle < AngleEnd ? angle >= Angle && angle < AngleEnd : angle >= Angle || angle < AngleEnd;
     }
 }

@@ -378,7 +378,7 @@ public class Simulator: NoticeProducer<SimulatorEvent>, INoticeListener<Simulato
                     continue;
                 }
 
-                var sectorPos = (effect.SectorIndex + floorSize) % sectorEndIndex;
+                var sectorPos = (effect.SectorIndex - sectorIndex + floorSize) % floorSize + sectorIndex;
                 var shouldRemove = sectorPos >= sectorIndex 
                                    && sectorPos < sectorEndIndex;
                 if (shouldRemove)

@@ -10,6 +10,8 @@ public class SkinManager : MonoBehaviour {
 
     private readonly Dictionary<PlayerSkinCharacter, PlayerCharacterTemplate> _characterTypeToData = new Dictionary<PlayerSkinCharacter, PlayerCharacterTemplate>();
     private readonly Dictionary<string, PlayerCharacterTemplate> _playfabIdToCharacter = new Dictionary<string, PlayerCharacterTemplate>();
+    // Its own generator: bots made in one frame differ, and the seeded global one stays untouched.
+    private static readonly System.Random _random = new System.Random();
 
     public void Init() {
         foreach (var template in PlayerSkinPack.CharacterTemplates) {
@@ -25,15 +27,14 @@ public class SkinManager : MonoBehaviour {
                 allCharacters.Add(playerCharacterTemplate);
             }
         }
-        Random.InitState(DateTime.Now.Millisecond);
-        var chosenTemplate = allCharacters[Random.Range(0, allCharacters.Count)];
+        var chosenTemplate = allCharacters[_random.Next(0, allCharacters.Count)];
 
-        var chosenTexture = Random.Range(0, chosenTemplate.Skins.Length);
+        var chosenTexture = _random.Next(0, chosenTemplate.Skins.Length);
         var chosenTrail = 0;
         var chosenAccessory = 0;
         var chosenColor = 0;
         if (chosenTemplate.Colors.Length > 0) {
-            chosenColor = Random.Range(0, chosenTemplate.Colors.Length);
+            chosenColor = _random.Next(0, chosenTemplate.Colors.Length);
         }
 
         var chosenIdleAnimation = IdleAnimation.Idle;

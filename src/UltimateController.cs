@@ -63,6 +63,7 @@ public class UltimateController : MonoBehaviour
 
     private void OnUltimateUsed()
     {
+        LeanTween.cancel(UltimateButton.gameObject);
         _isUltimateReady = false;
         UltimateButton.interactable = false;
         StopUltimateReadyAnimation();

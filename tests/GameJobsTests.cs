@@ -124,6 +124,12 @@ public class GameJobsTests
         Assert.True(bot.GlueFx.activeSelf);
         Game.Notify(SimulatorEvent.EffectEnd, new EventData(new object[] { bot.BallId, EffectType.Glue }));
         Assert.False(bot.GlueFx.activeSelf);
+        // A landing jump between two rockets does not keep the second from playing.
+        Game.Notify(SimulatorEvent.EffectStart, new EventData(new object[] { me.BallId, EffectType.Rocket, -1 }));
+        Game.Notify(SimulatorEvent.OnSectorCollision, new EventData(new object[] { me.BallId, 0f, FloorSectorType.Neutrall, 3, 0 }));
+        Game.Notify(SimulatorEvent.EffectStart, new EventData(new object[] { me.BallId, EffectType.Rocket, -1 }));
+        Assert.Equal("Rocket", me.Body.Animator.LastParameter);
+
         Game.Notify(SimulatorEvent.EffectStart, new EventData(new object[] { me.BallId, EffectType.Torpedo, -1 }));
         Game.Notify(SimulatorEvent.EffectStart, new EventData(new object[] { bot.BallId, EffectType.Ghost, -1 }));
         Assert.Equal(1, Data.UltimateCount);
@@ -148,6 +154,10 @@ public class GameJobsTests
         var later = Game.NormalizeGameTime(1, 12.2f);
         Assert.InRange(later, 12.347f, 12.355f);
         Assert.Equal(1, Data.GetResultPosition(1000000));
+
+        // The first to finish leaves the room: the first player is then no one.
+        Data.RemoveBall(Data.BallIdToBall[1000000]);
+        Assert.Null(Data.getFirstPlayer());
     }
 
     [Fact]
@@ -163,7 +173,7 @@ public class GameJobsTests
         for (var i = 1; i < floors.Length - 1; i++)
         {
             Assert.Equal(Data.Map[i].Sectors.Length, floors[i].Sectors.Count);
-            Assert.Equal(Data.Map[i].Sectors[0].Type == FloorSectorType.Stone, floors[i].Sattelites.Count == 1);
+            Assert.Equal(Data.Map[i].Sectors.Any(s => s.Type == FloorSectorType.Stone), floors[i].Sattelites.Count == 1);
             Assert.All(floors[i].Sectors, s => Assert.Equal(!s.SectorData.HaveLeftNeighbour, s.LeftSide.gameObject.activeSelf));
         }
         Assert.Same(Data.Map[10].Sectors[0], floors[10].Sectors[0].SectorData);
@@ -178,5 +188,14 @@ public class GameJobsTests
         Assert.Equal(SectorState.Destroyed, Data.Map[1].Sectors[index].State);
         Assert.True(floors[2].gameObject.activeSelf);
         Assert.False(floors[floors.Length - 1].gameObject.activeSelf);
+
+        // A stone anywhere on a floor makes it a bonus floor.
+        var stoneLater = Maps.Floor(Enumerable.Range(0, 16).Select(i => i == 3 ? FloorSectorType.Stone : Maps.N).ToArray());
+        Assert.Single(Game.MapBuilder.BuildFloor(new FloorData(stoneLater), 1, Game.FloorHeight).Sattelites);
+
+        // Cleaning up the level takes the finish line with the floors.
+        Game.MapBuilder.CleanupLevel();
+        Play.More("wait 0.05\n");
+        Assert.Null(Engine.FindByName("FinishLine"));
     }
 }

@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class MainMenuTests
@@ -29,6 +30,12 @@ public class MainMenuTests
         Assert.DoesNotContain("HeroButton", shows[1]);
         Assert.DoesNotContain("RetryButton", shows[2]);
         Assert.Contains("text CoinsViewAmount = 300", shows[2]);
+
+        // A sign-in request that fails while the device stays online shows the screen too.
+        Application.internetReachability = NetworkReachability.NotReachable;
+        GameManager.Instance.PlayFabManager.LoadInventory();
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Assert.Contains("button RetryButton", Play.More("wait 0.1\nshow\n"));
 
         // After a return from a race, Retry still reloads the menu and signs in again.
         output = Play.More("tap TrainingButton\nwait 3\ntap CancelButton\nwait 3\nnet off\nwait 1\nnet on\ntap RetryButton\nwait 1\nshow\ntap HeroButton\n");

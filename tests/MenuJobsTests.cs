@@ -87,6 +87,13 @@ public class MenuJobsTests
         Assert.Contains("text HeroName = SPIKY", output);
         Assert.Contains("text UltimateLevel = Level 2", output.Split("scene MainScreen")[2]);
         Assert.Equal(400, Play.PlayerManager.GetCurrency(CurrencyType.Coins).Amount);
+
+        // Two not-enough-coins shakes that overlap leave the coins panel where it was.
+        Rich(50);
+        var coinsPanel = Engine.FindByName("CoinsView").transform;
+        var rest = coinsPanel.localPosition;
+        Play.More("tap HeroButton\ntap UpgradeButton\nwait 0.05\ntap NextHeroButton\ntap BuyHeroButton\nwait 2\n");
+        Assert.Equal(rest, coinsPanel.localPosition);
     }
 
     [Fact]

@@ -37,6 +37,8 @@ public class FloorDataTests
         Assert.Equal(1, floor.GetCollision(45));
         floor.Sectors[1].State = SectorState.Destroyed;
         Assert.Equal(-1, floor.GetCollision(50));
+        floor.Sectors[0].Angle = 350;
+        Assert.Equal(0, floor.GetCollision(5));
         Assert.False(new FloorData(Uniform(N)).HasHoles);
     }
 }

@@ -50,6 +50,13 @@ public class SimulatorTests
         Assert.True(RunUntil(simulator, () => !ball.EffectApplied(EffectType.Glue), 1f));
         simulator.RotateBall(1, 40);
         Assert.Equal(45f, ball.Angle);
+
+        // Sectors broken from a later index than the first take the glue of a ball on them.
+        var glued = Ball(angle: 95);
+        var (gluedMap, _) = Simulator(new[] { glued }, 100f, Start(), Uniform(FloorSectorType.Glue), Uniform(N), Uniform(FloorSectorType.Finish));
+        Assert.True(RunUntil(gluedMap, () => glued.EffectApplied(EffectType.Glue)));
+        gluedMap.OnSectorsDestroyed(false, 1, 3, 3);
+        Assert.False(glued.EffectApplied(EffectType.Glue));
     }
 
     [Fact]
@@ -121,6 +128,16 @@ public class SimulatorTests
         Assert.Equal((1, 1, 3), (destroyed.Get<int>(1), destroyed.Get<int>(2), destroyed.Get<int>(3)));
         Assert.True(events.Of(SimulatorEvent.FloorCompleted).Any(e => e.Get<int>(1) == 1));
         Assert.True(ball.Y < -2f);
+
+        // Across zero too: the last sector ends where the first starts.
+        var across = Ball(angle: 5, ultimate: UltimateType.Torpedo);
+        across.UltimateReady = true;
+        var edges = Floor(N, FloorSectorType.Destroyable, N, N, N, N, N, N, N, N, N, N, N, N, N, FloorSectorType.Destroyable);
+        var (acrossMap, acrossEvents) = Simulator(new[] { across }, 100f, Floor(O, N, N, N, N, N, N, N, N, N, N, N, N, N, N, N), edges, Uniform(N), Uniform(FloorSectorType.Finish));
+        acrossMap.ActivateUltimate(1);
+        Assert.True(RunUntil(acrossMap, () => acrossEvents.Has(SimulatorEvent.SectorsDestroyed)));
+        var wrapped = acrossEvents.Of(SimulatorEvent.SectorsDestroyed).First();
+        Assert.Equal((15, 3), (wrapped.Get<int>(2), wrapped.Get<int>(3)));
     }
 
     [Fact]

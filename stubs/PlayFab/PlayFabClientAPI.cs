@@ -1,6 +1,6 @@
 // Stand-in for the PlayFab client SDK (PlayFab, PlayFab.ClientModels): the calls the game makes,
 // answered on a later frame by the in-process backend in Backend.cs; with the network off every
-// call fails with a connection error.
+// call fails with a connection error. A cloud-script function that refuses answers with Error set.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -91,10 +91,17 @@ namespace PlayFab
             Call(() => { Backend.Instance.SetUserData(request.Data); return new UpdateUserDataResult(); }, resultCallback, errorCallback);
 
         public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null) =>
-            Call(() => new ExecuteCloudScriptResult
+            Call(() =>
             {
-                FunctionName = request.FunctionName,
-                FunctionResult = Json.PlayFabSimpleJson.DeserializeObject(Backend.Instance.Execute(request.FunctionName, request.FunctionParameter))
+                var result = new ExecuteCloudScriptResult { FunctionName = request.FunctionName };
+                // A function that throws answers as the service does: the call succeeds with the
+                // script's error and no function result.
+                try { result.FunctionResult = Json.PlayFabSimpleJson.DeserializeObject(Backend.Instance.Execute(request.FunctionName, request.FunctionParameter)); }
+                catch (PlayFabException e) when (e.Error.Error != PlayFabErrorCode.NotAuthenticated)
+                {
+                    result.Error = new ScriptExecutionError { Error = "JavascriptException", Message = e.Message };
+                }
+                return result;
             }, resultCallback, errorCallback);
     }
 }
@@ -227,5 +234,12 @@ namespace PlayFab.ClientModels
     {
         public string FunctionName;
         public object FunctionResult;
+        public ScriptExecutionError Error;
+    }
+
+    public class ScriptExecutionError
+    {
+        public string Error;
+        public string Message;
     }
 }
