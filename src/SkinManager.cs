@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using Random = UnityEngine.Random;
 
 public class SkinManager : MonoBehaviour {
     public PlayerSkinPack PlayerSkinPack;
