@@ -104,8 +104,8 @@ public class AbstractGameModeController : MonoBehaviour
                 var botSkin = skinManager.GetRandomSkin(BotRarity);
 
                 // create bot
-                // 1000000 it's fake playerId for bot player
-                var botId = 1000000 + i;
+                // SimulatorData.BotValue is the fake playerId base for bot players
+                var botId = SimulatorData.BotValue + i;
                 PhotonController.InstantiatePlayer(botId, true, PhotonController.GrabFreeLobbySlot(PhotonNetwork.room.CustomProperties, botId, PlayerAmount), botSkin);
             }
         }

@@ -26,7 +26,7 @@ public class BallData {
         Effects = new List<EffectData>();
     }
     
-    public bool InRocketMode { get => CleanFloors >= 3 || EffectApplied(EffectType.Torpedo); }
+    public bool InRocketMode { get => CleanFloors >= SimulatorData.RocketActivation || EffectApplied(EffectType.Torpedo); }
 
     public float GravityCoef {
         get {

@@ -107,7 +107,7 @@ public class Bot : INoticeListener<SimulatorEvent>
             case SimulatorEvent.SectorsDestroyed:
             {
                 var floorIndex = _simulator.PosToFloorIndex(_ball.Y);
-                var destroyedFloorIndex = data.Get<int>(1);
+                var destroyedFloorIndex = data.Get<int>(EventKey.Floor);
                 if (floorIndex == destroyedFloorIndex)
                     MakeDecision();
                 break;

@@ -26,7 +26,7 @@ public class PhotonRPCController : Photon.PunBehaviour, INoticeListener<Simulato
                 var isNetworkEvent = data.Get<bool>(0);
                 if (!isNetworkEvent)
                 {
-                    SendSectorsDestroyed(data.Get<int>(1), data.Get<int>(2), data.Get<int>(3));
+                    SendSectorsDestroyed(data.Get<int>(EventKey.Floor), data.Get<int>(EventKey.DestroyedSectorStart), data.Get<int>(EventKey.DestroyedSectorCount));
                 }
 
                 break;

@@ -629,9 +629,9 @@ public class Simulator: NoticeProducer<SimulatorEvent>, INoticeListener<Simulato
                     data.Get<int>(4));
                 break;
             case SimulatorEvent.SectorsDestroyed:
-                DestroySectors(data.Get<int>(1),
-                    data.Get<int>(2),
-                    data.Get<int>(3));
+                DestroySectors(data.Get<int>(EventKey.Floor),
+                    data.Get<int>(EventKey.DestroyedSectorStart),
+                    data.Get<int>(EventKey.DestroyedSectorCount));
                 break;
             case SimulatorEvent.EffectStart:
                 StartEffect(data.Get<int>(0),
