@@ -49,7 +49,7 @@ public class PhotonController : Photon.PunBehaviour
 
     public void JoinRoom(GameMode gameMode)
     {
-        var filter = new Hashtable {{"league", GameManager.Instance.PlayerManager.GetCurrentCharacterLeague()}};
+        var filter = new Hashtable {{ConfigManager.LeagueKey, GameManager.Instance.PlayerManager.GetCurrentCharacterLeague()}};
         PhotonNetwork.JoinRandomRoom(filter, 0, MatchmakingMode.FillRoom, CreateGameModeLobby(gameMode), string.Empty);
     }
 
@@ -92,7 +92,7 @@ public class PhotonController : Photon.PunBehaviour
             MaxPlayers = playersAmount,
             PlayerTtl = 10000,
             CustomRoomProperties = GameManager.Instance.ConfigManager.GetPhotonRoomCustomProperties(gameMode),
-            CustomRoomPropertiesForLobby = new string[] {"league"}
+            CustomRoomPropertiesForLobby = new string[] {ConfigManager.LeagueKey}
         };
         return roomOptions;
     }

@@ -30,28 +30,28 @@ public class PlayFabManager : MonoBehaviour {
 				GetUserInventory = true,
 				GetUserData = true,
 				UserDataKeys = new List<string> {
-					"PC",
-					"PCT",
-					"PCC",
-					"PCA",
-					"PCTR",
-					"PCIA",
-					"PCJA",
-					"PCWA",
+					PlayerManager.PlayerCharacterKey,
+					PlayerManager.PlayerCharacterTextureKey,
+					PlayerManager.PlayerCharacterColorKey,
+					PlayerManager.PlayerCharacterAccessoryKey,
+					PlayerManager.PlayerCharacterTrailKey,
+					PlayerManager.PlayerCharacterIdleAnimationKey,
+					PlayerManager.PlayerCharacterJumpAnimationKey,
+					PlayerManager.PlayerCharacterWinAnimationKey,
 				},
 				GetUserReadOnlyData = true,
 				UserReadOnlyDataKeys = new List<string> {
-						"level_data",
-						"matching_data",
-						"ads_data"
+						PlayerManager.CharacterLevelDataKey,
+						PlayerManager.CharacterMatchingDataKey,
+						PlayerManager.PlayerAdsDataKey
 				},
 				GetTitleData = true,
 				TitleDataKeys = new List<string> {
-					"level_data",
-					"matching_data",
-					"skip_timer_seconds",
-					"ads_data",
-					"box_points_limit",
+					PlayerManager.CharacterLevelDataKey,
+					PlayerManager.CharacterMatchingDataKey,
+					PlayerManager.SkipBoxTimeKey,
+					PlayerManager.PlayerAdsDataKey,
+					PlayerManager.PlayerBoxPointsLimitKey,
 					MinSupportedVersionKey
 				}
 			}
@@ -67,11 +67,11 @@ public class PlayFabManager : MonoBehaviour {
 				playerManager.SetupInventory(result.InfoResultPayload.UserInventory);
 				playerManager.SetupUserData(result.InfoResultPayload.UserData);
 				playerManager.SetupUserReadOnlyData(result.InfoResultPayload.UserReadOnlyData);
-				GameManager.Instance.LevelManager.SetupLevelConfig(result.InfoResultPayload.TitleData["level_data"]);
-				CreateLeaguesData(result.InfoResultPayload.TitleData["matching_data"]);
-				GameManager.Instance.AdsManager.SetupAdsConfig(result.InfoResultPayload.TitleData["ads_data"]);
-				playerManager.SkipBoxTimerSeconds = int.Parse(result.InfoResultPayload.TitleData["skip_timer_seconds"]);
-				playerManager.BoxPointsLimit = int.Parse(result.InfoResultPayload.TitleData["box_points_limit"]);
+				GameManager.Instance.LevelManager.SetupLevelConfig(result.InfoResultPayload.TitleData[PlayerManager.CharacterLevelDataKey]);
+				CreateLeaguesData(result.InfoResultPayload.TitleData[PlayerManager.CharacterMatchingDataKey]);
+				GameManager.Instance.AdsManager.SetupAdsConfig(result.InfoResultPayload.TitleData[PlayerManager.PlayerAdsDataKey]);
+				playerManager.SkipBoxTimerSeconds = int.Parse(result.InfoResultPayload.TitleData[PlayerManager.SkipBoxTimeKey]);
+				playerManager.BoxPointsLimit = int.Parse(result.InfoResultPayload.TitleData[PlayerManager.PlayerBoxPointsLimitKey]);
 				GameManager.Instance.OnConfigsLoaded();
 			}
 		}, OnLoginFailure, null);
@@ -199,14 +199,14 @@ public class PlayFabManager : MonoBehaviour {
 	public void UpdateActiveSkin(PlayerSkin playerSkin) {
 		var request = new UpdateUserDataRequest {
 			Data = new Dictionary<string, string> {
-				{"PC", playerSkin.Template.PlayFabId},
-				{"PCT", playerSkin.TextureIndex.ToString()},
-				{"PCC", playerSkin.ColorIndex.ToString()},
-				{"PCA", playerSkin.AccessoryIndex.ToString()},
-				{"PCTR", playerSkin.TrailIndex.ToString()},
-				{"PCIA", ((int) playerSkin.IdleAnimation).ToString()},
-				{"PCJA", ((int) playerSkin.JumpAnimation).ToString()},
-				{"PCWA", ((int) playerSkin.WinAnimation).ToString()},
+				{PlayerManager.PlayerCharacterKey, playerSkin.Template.PlayFabId},
+				{PlayerManager.PlayerCharacterTextureKey, playerSkin.TextureIndex.ToString()},
+				{PlayerManager.PlayerCharacterColorKey, playerSkin.ColorIndex.ToString()},
+				{PlayerManager.PlayerCharacterAccessoryKey, playerSkin.AccessoryIndex.ToString()},
+				{PlayerManager.PlayerCharacterTrailKey, playerSkin.TrailIndex.ToString()},
+				{PlayerManager.PlayerCharacterIdleAnimationKey, ((int) playerSkin.IdleAnimation).ToString()},
+				{PlayerManager.PlayerCharacterJumpAnimationKey, ((int) playerSkin.JumpAnimation).ToString()},
+				{PlayerManager.PlayerCharacterWinAnimationKey, ((int) playerSkin.WinAnimation).ToString()},
 			},
 			Permission = UserDataPermission.Public
 		};
