@@ -60,18 +60,17 @@ public class Bot : INoticeListener<SimulatorEvent>
         {
             var deltaAngle = 180 - Mathf.Abs(Mathf.Abs(targetAngle - currentAngle) % 360 - 180);
 
-            var temp = targetAngle;
             var signTest = (targetAngle - currentAngle + 360f) % 360f;
             var sign = signTest < 180 ? 1 : -1;
 
             var step = sign * _angleSpeed * dt;
             currentAngle = (currentAngle + step) % 360;
 
-            var newDeltaAngle = 180 - Mathf.Abs(Mathf.Abs(temp - currentAngle) % 360 - 180);
+            var newDeltaAngle = 180 - Mathf.Abs(Mathf.Abs(targetAngle - currentAngle) % 360 - 180);
 
             if (deltaAngle < newDeltaAngle)
             {
-                step = temp - (_ball.Angle + _targetError);
+                step = targetAngle - (_ball.Angle + _targetError);
             }
             _simulator.RotateBall(_ball.Id, step);
         }

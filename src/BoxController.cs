@@ -160,16 +160,15 @@ public class BoxController : MonoBehaviour
 
     public bool StartUnlocking(BoxSlot slotToUnlock)
     {
-        foreach (var _activeBoxView in _activeBoxViews)
+        foreach (var activeBoxView in _activeBoxViews)
         {
-            if (_activeBoxView.BoxState == BoxState.Unlocking)
+            if (activeBoxView.BoxState == BoxState.Unlocking)
             {
                 slotToUnlock.PlayUnlockFailedAnimation();
 
-                var slot = _activeBoxView;
                 LeanTween.delayedCall(0.3f, () =>
                 {
-                    slot.PlayActiveNowAnimation();
+                    activeBoxView.PlayActiveNowAnimation();
                 });
                 
                 return false;

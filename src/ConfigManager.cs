@@ -22,13 +22,11 @@ public class ConfigManager : MonoBehaviour
 
     private SettingsData ReadSettings()
     {
-        SettingsData data = new SettingsData()
+        return new SettingsData()
         {
             Audio = IsAudioEnabled(),
             Sensitivity = GetMouseSensitivity()
         };
-
-        return data;
     }
 
     private void InitPhotonRoomCustomProperties()

@@ -138,7 +138,7 @@ public class CustomizationScreen : AbstractScreen {
             case CustomizationSlotType.Accessory:
                 int newAccessoryIndex = _selectedSkin.AccessoryIndex - 1;
                 var characterIndex = (int) _selectedSkin.Template.Character;
-                if (!MainScreenPlayer.Body.HaveAccessory((int)characterIndex, newAccessoryIndex)) {
+                if (!MainScreenPlayer.Body.HaveAccessory(characterIndex, newAccessoryIndex)) {
                     newAccessoryIndex = MainScreenPlayer.Body.Characters[characterIndex].CharacterAccessories.Length - 1;
                 }
                 _selectedSkin.AccessoryIndex = newAccessoryIndex;
@@ -179,7 +179,7 @@ public class CustomizationScreen : AbstractScreen {
             case CustomizationSlotType.Accessory:
                 int newAccessoryIndex = _selectedSkin.AccessoryIndex + 1;
                 var characterIndex = (int) _selectedSkin.Template.Character;
-                if (!MainScreenPlayer.Body.HaveAccessory((int)characterIndex, newAccessoryIndex)) {
+                if (!MainScreenPlayer.Body.HaveAccessory(characterIndex, newAccessoryIndex)) {
                     newAccessoryIndex = 0;
                 }
                 _selectedSkin.AccessoryIndex = newAccessoryIndex;

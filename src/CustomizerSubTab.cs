@@ -29,8 +29,8 @@ public class CustomizerSubTab : MonoBehaviour
     {
         ParenTab = parenTab;
         var config = GameManager.Instance.PlayerManager.GetCustomizationConfig(SlotType);
-        this.TabCaption.text = config.DisplayName;
-        this.TabIcon.sprite = config.Icon;
+        TabCaption.text = config.DisplayName;
+        TabIcon.sprite = config.Icon;
     }
     
     /// <summary>

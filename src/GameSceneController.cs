@@ -336,8 +336,7 @@ public class GameSceneController : SceneController, INoticeListener<SimulatorEve
     
     private Vector3 GetRotationPoint(float y)
     {
-        var point = new Vector3(MapAxis.position.x, y, MapAxis.position.z);
-        return point;
+        return new Vector3(MapAxis.position.x, y, MapAxis.position.z);
     }
 
     public static Vector3 AngleToDirection(float angle)

@@ -8,11 +8,11 @@ public class InGameHeroName : MonoBehaviour {
     public Text Text;
 
     public void SetText(string nickname) {
-        this.Text.text = nickname;
+        Text.text = nickname;
     }
 
     public void Hide() {
         // Deactivates this whole GameObject and its children, not only the Text.
-        base.gameObject.SetActive(false);
+        gameObject.SetActive(false);
     }
 }

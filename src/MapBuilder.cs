@@ -134,7 +134,7 @@ public class MapBuilder : MonoBehaviour, INoticeListener<SimulatorEvent>
 	{
 		var finishLinePos = GetFloorPos(floorIndex, floorHeight);
 		var finishLine = Instantiate(FinishLine, finishLinePos, Quaternion.identity, FloorsContainer);
-		finishLine.name = $"FinishLine";
+		finishLine.name = "FinishLine";
 		_finishLine = finishLine;
 
 		var sectorPos = GetFloorPos(floorIndex + 5, floorHeight);

@@ -32,8 +32,7 @@ public class ParticleAttractor : MonoBehaviour
         Vector2 referenceResolution = CanvasScaler.referenceResolution;
         float scaleWidth = Screen.width / referenceResolution.x;
         float scaleHeight = Screen.height / referenceResolution.y;
-        float scaleFactor = scaleWidth > scaleHeight ? scaleWidth : scaleHeight;
-        return scaleFactor;
+        return scaleWidth > scaleHeight ? scaleWidth : scaleHeight;
     }
 
     // Update is called once per frame

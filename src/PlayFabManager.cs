@@ -57,7 +57,7 @@ public class PlayFabManager : MonoBehaviour {
 			}
 		};
 		PlayFabClientAPI.GetPlayerCombinedInfo(request, result => {
-			if (NeedForceUpdate((string) result.InfoResultPayload.TitleData[MinSupportedVersionKey]))  {
+			if (NeedForceUpdate(result.InfoResultPayload.TitleData[MinSupportedVersionKey]))  {
 				SceneController.Instance.LoadingScreen.Hide();
 				SceneController.Instance.ForceUpdateScreen.Show();
 			}

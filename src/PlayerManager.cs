@@ -849,8 +849,7 @@ public class PlayerManager : MonoBehaviour
             return 0;
         }
         
-        var characterRating = sumRating / validOnlineCount;
-        return characterRating;
+        return sumRating / validOnlineCount;
     }
 
 

@@ -19,7 +19,7 @@ public class RewardsManager : MonoBehaviour
         
         if (quickPlayRewardsData.CollectedCoins > 0)
         {
-            playerManager.ChangeCurrency(CurrencyType.Coins, quickPlayRewardsData.CollectedCoins, ReasonType.LevelReward, $"QuickPlayCoins");
+            playerManager.ChangeCurrency(CurrencyType.Coins, quickPlayRewardsData.CollectedCoins, ReasonType.LevelReward, "QuickPlayCoins");
             var coinsName = playerManager.GetCurrencyName(CurrencyType.Coins);
             var coinsReward = new GameReward(RewardType.Coins, quickPlayRewardsData.CollectedCoins, coinsName, 
                 playerManager.GetCurrencyConfig(CurrencyType.Coins).Icon);
@@ -28,7 +28,7 @@ public class RewardsManager : MonoBehaviour
         if (quickPlayRewardsData.BoxPointsReward > 0)
         {
             var initialBoxPoints = playerManager.GetCurrency(CurrencyType.BoxPoints).Amount;
-            playerManager.ChangeCurrency(CurrencyType.BoxPoints, quickPlayRewardsData.BoxPointsReward- quickPlayRewardsData.BoxPointsPrice, ReasonType.LevelReward, $"QuickPlayBoxPoints");
+            playerManager.ChangeCurrency(CurrencyType.BoxPoints, quickPlayRewardsData.BoxPointsReward- quickPlayRewardsData.BoxPointsPrice, ReasonType.LevelReward, "QuickPlayBoxPoints");
             var boxPointsName = playerManager.GetCurrencyName(CurrencyType.BoxPoints);
             var boxPointsReward = new GameReward(RewardType.BoxPoints, quickPlayRewardsData.BoxPointsReward, boxPointsName, 
                 playerManager.GetCurrencyConfig(CurrencyType.BoxPoints).Icon);
@@ -40,7 +40,7 @@ public class RewardsManager : MonoBehaviour
             var boxItems = new List<ItemInstance>();
             boxItems.Add(quickPlayRewardsData.BoxReward);
             playerManager.AddNewItems(boxItems);
-            playerManager.AddInventoryItems(boxItems, $"QuickPlayBox");
+            playerManager.AddInventoryItems(boxItems, "QuickPlayBox");
             var boxName = playerManager.GetItemName(quickPlayRewardsData.BoxReward.ItemId, quickPlayRewardsData.BoxReward.ItemInstanceId);
             var boxReward = new GameReward(RewardType.Box, 1, boxName, playerManager.GetItemIcon(quickPlayRewardsData.BoxReward.ItemId));
             boxReward.BoxRarity = GameManager.Instance.PlayerManager.DefineBoxRarity(GameManager.Instance.PlayerManager.GetPlayerBoxByInstanceId(quickPlayRewardsData.BoxReward.ItemInstanceId));

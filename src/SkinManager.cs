@@ -124,14 +124,12 @@ public class SkinManager : MonoBehaviour {
     }
     
     public Trail InstantiateTrail(TrailData trailConfig, Transform parent) {
-        var trailObj = Instantiate(trailConfig.Prefab, parent);
-        return trailObj;
+        return Instantiate(trailConfig.Prefab, parent);
     }
     
     public Trail InstantiateTrailByIndex(int trailIndex, Transform parent) {
         var trailConfig = FindTrailConfigByIndex(trailIndex);
-        var trailObj = Instantiate(trailConfig.Prefab, parent);
-        return trailObj;
+        return Instantiate(trailConfig.Prefab, parent);
     }
 
     public void ApplyMaterialToBody(PlayerBody skinnedBody, Material skinMaterial) {
