@@ -121,8 +121,8 @@ public class BoxSlot : MonoBehaviour
             case BoxState.Locked:
                 // Locked shows the full unlock duration, DurationSeconds from the catalog item's
                 // CustomData JSON, not a running countdown.
-                var catalogItem = PlayFabSimpleJson.DeserializeObject<BoxCustomData>(ItemConfig.CustomData);
-                LockedTimerText.text = TimeUtils.FormatDuration(catalogItem.DurationSeconds);
+                var boxCustomData = PlayFabSimpleJson.DeserializeObject<BoxCustomData>(ItemConfig.CustomData);
+                LockedTimerText.text = TimeUtils.FormatDuration(boxCustomData.DurationSeconds);
                 LockedRoot.SetActive(true);
                 HideOnWait();
                 UnlockingRoot.SetActive(false);

@@ -339,8 +339,8 @@ public class CustomizationScreen : AbstractScreen {
         if (haveEnough) {
             GameManager.Instance.PlayerManager.ChangeCurrency(CurrencyType.Coins, -priceInCoins, ReasonType.PurchaseCustomizationItem, item.ItemId);
             SceneController.Instance.OnInventoryUpdated();
-            GameManager.Instance.PlayFabManager.BuyCustomizationItem(item.ItemId, purchaseCharItems => {
-                GameManager.Instance.PlayerManager.AddPurchasedCustomizationItem(purchaseCharItems);
+            GameManager.Instance.PlayFabManager.BuyCustomizationItem(item.ItemId, purchasedItems => {
+                GameManager.Instance.PlayerManager.AddPurchasedCustomizationItem(purchasedItems);
                 BuyButton.interactable = true;
                 OnCustomizationSlotSelected(_activeSlotType);
             }, () => {

@@ -292,9 +292,9 @@ public class MapBuilder : MonoBehaviour, INoticeListener<SimulatorEvent>
 
 				var floor = _gameData.Floors[floorIdx];
 				var sectors = floor.Sectors;
-				for (int succCnt = 0; succCnt < destroyCount; succCnt++)
+				for (int i = 0; i < destroyCount; i++)
 				{
-					int sectorId = (succCnt + startIdx) % sectors.Count;
+					int sectorId = (i + startIdx) % sectors.Count;
 					DestroySector(sectors[sectorId]);
 				}
 				break;

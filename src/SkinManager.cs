@@ -101,21 +101,21 @@ public class SkinManager : MonoBehaviour {
     
     public void PaintTrail(Trail trail, TrailData trailConfig, PlayerCharacterTemplate characterTemplate, int colorIndex) {
         if (trailConfig.Paint) {
-            Gradient trialSideGradient;
-            Gradient trialInnerGradient;
+            Gradient trailSidesGradient;
+            Gradient trailInnerGradient;
             if (characterTemplate.Colors.Length > 0) {
                 var skinColor = characterTemplate.GetColorByIndex(colorIndex);
-                trialSideGradient = skinColor.TrailSidesGradient;
-                trialInnerGradient = skinColor.TrailInnerGradient;
+                trailSidesGradient = skinColor.TrailSidesGradient;
+                trailInnerGradient = skinColor.TrailInnerGradient;
             }
             else {
                 Debug.LogWarning("Skin "+characterTemplate.Character+" has no colors");
-                trialSideGradient = trail.TrailSides.colorGradient;
-                trialInnerGradient = trail.TrailInner.colorGradient;
+                trailSidesGradient = trail.TrailSides.colorGradient;
+                trailInnerGradient = trail.TrailInner.colorGradient;
             }
             
-            trail.TrailSides.colorGradient = trialSideGradient;
-            trail.TrailInner.colorGradient = trialInnerGradient;
+            trail.TrailSides.colorGradient = trailSidesGradient;
+            trail.TrailInner.colorGradient = trailInnerGradient;
         }
     }
     
